@@ -23,4 +23,11 @@ namespace TangentAPI
         [return: MarshalAs(UnmanagedType.BStr)]
         string GetServerIPAddress([In] short udpPort);
     }
+
+    [ComImport]
+    [Guid("8277DB0D-EE7C-43F4-8974-73ABC1988218")]
+    [CoClass(typeof(TAClientClass))]
+    public interface TAClient : ITAClient, _ITAClientEvents_Event
+    {
+    }
 }

@@ -22,4 +22,11 @@ namespace TangentAPI
 		[MethodImpl(MethodImplOptions.InternalCall)] [DispId(10)] void StopListening();
 		[MethodImpl(MethodImplOptions.InternalCall)] [DispId(11)] [return:MarshalAs(UnmanagedType.Struct)] object GetIPAddresses();
 	}
+
+	[ComImport]
+	[Guid("97BCAE6A-5815-42B9-8256-42633EB67470")]
+	[CoClass(typeof(TAServerClass))]
+	public interface TAServer : ITAServer, _ITAServerEvents_Event
+	{
+	}
 }

@@ -22,4 +22,12 @@ namespace TangentAPI
 	public delegate void _ITAClientEvents_ReceivedDataFromServerEventHandler([MarshalAs(UnmanagedType.Struct)] object data);
 	[ComVisible(false)]
 	public delegate void _ITAClientEvents_DisconnectedFromServerEventHandler();
+
+	[ComEventInterface(typeof(_ITAClientEvents), typeof(_ITAClientEvents_EventProvider))]
+	[ComVisible(false)]
+	public interface _ITAClientEvents_Event
+	{
+		event _ITAClientEvents_ReceivedDataFromServerEventHandler ReceivedDataFromServer;
+		event _ITAClientEvents_DisconnectedFromServerEventHandler DisconnectedFromServer;
+	}
 }

@@ -25,4 +25,13 @@ namespace TangentAPI
 	public delegate void _ITAServerEvents_ConnectedClientEventHandler(int ClientID);
 	[ComVisible(false)]
 	public delegate void _ITAServerEvents_DisconnectedClientEventHandler(int ClientID);
+
+	[ComEventInterface(typeof(_ITAServerEvents), typeof(_ITAServerEvents_EventProvider))]
+	[ComVisible(false)]
+	public interface _ITAServerEvents_Event
+	{
+		event _ITAServerEvents_ReceivedDataFromClientEventHandler ReceivedDataFromClient;
+		event _ITAServerEvents_ConnectedClientEventHandler ConnectedClient;
+		event _ITAServerEvents_DisconnectedClientEventHandler DisconnectedClient;
+	}
 }

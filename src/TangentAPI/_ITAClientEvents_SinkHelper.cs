@@ -110,7 +110,6 @@ namespace TangentAPI
 							m_ConnectionPoint.Unadvise(helper.m_dwCookie);
 							if(helperNum == 1
 							) {
-								Marshal.ReleaseComObject(m_ConnectionPoint);
 								m_ConnectionPoint = null;
 								m_aEventSinkHelpers = null;
 							}
@@ -156,7 +155,6 @@ namespace TangentAPI
 							m_ConnectionPoint.Unadvise(helper.m_dwCookie);
 							if(helperNum == 1
 							) {
-								Marshal.ReleaseComObject(m_ConnectionPoint);
 								m_ConnectionPoint = null;
 								m_aEventSinkHelpers = null;
 							}

@@ -118,7 +118,6 @@ namespace TangentAPI
 							m_ConnectionPoint.Unadvise(helper.m_dwCookie);
 							if(helperNum == 1
 							) {
-								Marshal.ReleaseComObject(m_ConnectionPoint);
 								m_ConnectionPoint = null;
 								m_aEventSinkHelpers = null;
 							}
@@ -164,7 +163,6 @@ namespace TangentAPI
 							m_ConnectionPoint.Unadvise(helper.m_dwCookie);
 							if(helperNum == 1
 							) {
-								Marshal.ReleaseComObject(m_ConnectionPoint);
 								m_ConnectionPoint = null;
 								m_aEventSinkHelpers = null;
 							}
@@ -210,7 +208,6 @@ namespace TangentAPI
 							m_ConnectionPoint.Unadvise(helper.m_dwCookie);
 							if(helperNum == 1
 							) {
-								Marshal.ReleaseComObject(m_ConnectionPoint);
 								m_ConnectionPoint = null;
 								m_aEventSinkHelpers = null;
 							}
