@@ -6,7 +6,7 @@ using System.Net.Sockets;
 namespace TangentAPI
 {
     // The data on the wire, both ways: the TypeCode of the value as one byte, then for a byte[] its length and bytes,
-    // for any other value its invariant-culture text.
+    // for any other value but null its invariant-culture text.
     internal static class TAData
     {
         public static void Write(NetworkStream stream, object data)
@@ -21,7 +21,7 @@ namespace TangentAPI
                 writer.Write(bytes.Length);
                 writer.Write(bytes);
             }
-            else
+            else if (typeCode != TypeCode.Empty)
             {
                 writer.Write(Convert.ToString(data, CultureInfo.InvariantCulture));
             }
@@ -40,6 +40,8 @@ namespace TangentAPI
                     TypeCode typeCode = (TypeCode)reader.ReadByte();
                     if (typeCode == TypeCode.Object)
                         received(reader.ReadBytes(reader.ReadInt32()));
+                    else if (typeCode == TypeCode.Empty)
+                        received(null);
                     else
                         received(Convert.ChangeType(reader.ReadString(), typeCode, CultureInfo.InvariantCulture));
                 }

@@ -100,12 +100,14 @@ namespace TangentAPI.Tests
             client.m_Client.SendDataToServer("text");
             client.m_Client.SendDataToServer(42);
             client.m_Client.SendDataToServer(new byte[] { 0, 1, 255 });
+            client.m_Client.SendDataToServer(null);
 
             Assert.Equal("text", Assert.IsType<string>(Next(server.m_Received).Item2));
             Assert.Equal(42, Assert.IsType<int>(Next(server.m_Received).Item2));
             (int clientID, object data) = Next(server.m_Received);
             Assert.Equal(1, clientID);
             Assert.Equal(new byte[] { 0, 1, 255 }, Assert.IsType<byte[]>(data));
+            Assert.Null(Next(server.m_Received).Item2);
             server.m_Server.ShutDown();
         }
 
