@@ -8,7 +8,7 @@ namespace TangentAPI
 	[TypeLibType(TypeLibTypeFlags.FHidden)]
 	public sealed class _ITAClientEvents_SinkHelper : _ITAClientEvents
 	{
-		#region Intialization
+		#region Initialization
 
 		internal  _ITAClientEvents_SinkHelper()
 		{

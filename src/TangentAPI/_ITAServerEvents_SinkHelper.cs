@@ -8,7 +8,7 @@ namespace TangentAPI
 	[TypeLibType(TypeLibTypeFlags.FHidden)]
 	public sealed class _ITAServerEvents_SinkHelper : _ITAServerEvents
 	{
-		#region Intialization
+		#region Initialization
 
 		internal  _ITAServerEvents_SinkHelper()
 		{
