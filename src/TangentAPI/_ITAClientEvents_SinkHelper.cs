@@ -53,10 +53,8 @@ namespace TangentAPI
 	
 		private void Init()
 		{
-			System.Runtime.InteropServices.ComTypes.IConnectionPoint tmp = null;
 			Guid g = new Guid(new byte[]{0x5b,0xc5,0x2c,0x51,0xaf,0x08,0x97,0x42,0xa0,0xc9,0x73,0x09,0x79,0x0d,0xe7,0xea});
-			m_ConnectionPointContainer.FindConnectionPoint(ref g, out tmp);
-			m_ConnectionPoint = (System.Runtime.InteropServices.ComTypes.IConnectionPoint) tmp;
+			m_ConnectionPointContainer.FindConnectionPoint(ref g, out m_ConnectionPoint);
 			m_aEventSinkHelpers = new System.Collections.ArrayList();
 		}
 
