@@ -53,7 +53,7 @@ namespace TangentAPI
 	
 		private void Init()
 		{
-			Guid g = new Guid(new byte[]{0x5b,0xc5,0x2c,0x51,0xaf,0x08,0x97,0x42,0xa0,0xc9,0x73,0x09,0x79,0x0d,0xe7,0xea});
+			Guid g = typeof(_ITAClientEvents).GUID;
 			m_ConnectionPointContainer.FindConnectionPoint(ref g, out m_ConnectionPoint);
 			m_aEventSinkHelpers = new System.Collections.ArrayList();
 		}

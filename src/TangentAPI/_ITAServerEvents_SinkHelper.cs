@@ -61,7 +61,7 @@ namespace TangentAPI
 	
 		private void Init()
 		{
-			Guid g = new Guid(new byte[]{0x62,0x30,0x03,0x9a,0x24,0xf9,0x94,0x48,0x9e,0xf4,0x6a,0x99,0x1b,0xa3,0x02,0xfb});
+			Guid g = typeof(_ITAServerEvents).GUID;
 			m_ConnectionPointContainer.FindConnectionPoint(ref g, out m_ConnectionPoint);
 			m_aEventSinkHelpers = new System.Collections.ArrayList();
 		}
