@@ -8,7 +8,7 @@ using Xunit;
 
 namespace TangentAPI.Tests
 {
-    // One test a job of ../shared/JOBS.md, each on 127.0.0.1 with ports of its own.
+    // Each test runs on 127.0.0.1 with ports of its own.
     public class TangentAPITests
     {
         private const string Address = "127.0.0.1";
